@@ -253,7 +253,7 @@ public class FTPUploader
         }
         catch (Exception ex)
         {
-            Logger.LogFile($"Failed to create folder: ${ex.Message}", "error");
+            Logger.LogFile($"Failed to create folder: {ex.Message}", "error");
             throw;
         }
     }

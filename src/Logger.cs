@@ -46,11 +46,11 @@ public static class Logger
             if (isPassword)
             {
                 string _message = new string('*', message.Split('=')[1].Trim().Length);
-                logMessage = $"{timestamp} [0] password = {_message}";
+                logMessage = $"{timestamp} [{processId}] password = {_message}";
             }
             else
             {
-                logMessage = $"{timestamp} [0] {message}";
+                logMessage = $"{timestamp} [{processId}] {message}";
             }
 
             // Check if this is the first log and if the file exists
@@ -106,7 +106,7 @@ public static class Logger
         Console.ForegroundColor = ConsoleColor.DarkGray;
         Console.Write("\r" + timestamp + "  ");
         Console.ForegroundColor = ConsoleColor.Cyan;
-        Console.Write("[0] ");
+        Console.Write($"[{processId}] ");
 
         // Print message
         Console.ForegroundColor = ConsoleColor.White;
@@ -133,7 +133,7 @@ public static class Logger
         Console.ForegroundColor = ConsoleColor.DarkGray;
         Console.Write("\r" + timestamp + "  ");
         Console.ForegroundColor = ConsoleColor.Cyan;
-        Console.Write("[0] ");
+        Console.Write($"[{processId}] ");
 
         // Print message in green
         Console.ForegroundColor = ConsoleColor.Green;
@@ -150,7 +150,7 @@ public static class Logger
         Console.ForegroundColor = ConsoleColor.DarkGray;
         Console.Write("\r" + timestamp + "  ");
         Console.ForegroundColor = ConsoleColor.Cyan;
-        Console.Write("[0] ");
+        Console.Write($"[{processId}] ");
 
         // Print message in red
         Console.ForegroundColor = ConsoleColor.Red;
@@ -169,7 +169,7 @@ public static class Logger
         Console.ForegroundColor = ConsoleColor.DarkGray;
         Console.Write("\r" + timestamp + "  ");
         Console.ForegroundColor = ConsoleColor.Cyan;
-        Console.Write("[0] ");
+        Console.Write($"[{processId}] ");
 
         // Print message in green
         Console.ForegroundColor = ConsoleColor.Green;
