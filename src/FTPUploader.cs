@@ -222,7 +222,7 @@ public class FTPUploader
         catch (WebException ex)
         {
             var ftpResponse = ex.Response as FtpWebResponse;
-            if (ftpResponse != null && ftpResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailableOrBusy)
+            if (ftpResponse != null && (ftpResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailableOrBusy || ftpResponse.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable))
             {
                 // This indicates the folder does not exist
                 return false;

@@ -47,14 +47,17 @@ public static class FtpDiagnostics
         {
             Logger.LogFile($"Testing DNS resolution...");
 
-            if (IsIpAddress(ftpAddress))
+            // Drop the "ftp://" prefix that the uploader and login test accept
+            string host = ftpAddress.StartsWith("ftp://", StringComparison.OrdinalIgnoreCase) ? ftpAddress.Substring("ftp://".Length) : ftpAddress;
+
+            if (IsIpAddress(host))
             {
-                resolvedIpAddress = ftpAddress; // Use the IP address directly
+                resolvedIpAddress = host; // Use the IP address directly
             }
             else
             {
                 // If it's not an IP, attempt DNS resolution
-                if (!TryResolveDns(ftpAddress, out resolvedIpAddress))
+                if (!TryResolveDns(host, out resolvedIpAddress))
                 {
                     Logger.LogFile($"##### Error: DNS resolution failed. Ensure the FTP address is valid.", "error");
                     return 3;

@@ -86,6 +86,7 @@ namespace SatinFtpPut
                     // Log the error using the Logger (make sure Logger is initialized)
                     Logger.LogFile(errorMessage, "error");
 
+                    Environment.ExitCode = 1;
                     return;
                 }
 
@@ -117,6 +118,7 @@ namespace SatinFtpPut
                 catch (Exception ex)
                 {
                     Logger.LogFile($"##### Error during file upload: {ex.Message}", "error");
+                    Environment.ExitCode = 1;
 
                     Logger.LogFile($"Running diagnostic tests...");
 
@@ -129,6 +131,7 @@ namespace SatinFtpPut
             {
                 // Handle unhandled exceptions globally
                 Logger.LogFile("##### Error: " + ex.Message, "error");
+                Environment.ExitCode = 1;
             }
         }
     }

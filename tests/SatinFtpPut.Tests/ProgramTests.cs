@@ -11,8 +11,9 @@ public class ProgramTests
     public const string FtpRoot = "/tmp/satin-lab/root";
 
     private readonly string work = Directory.CreateTempSubdirectory("satin-test-").FullName;
+    private int exitCode;
 
-    // Starts the program as a user does and returns its console output
+    // Starts the program as a user does and returns its console output; keeps its exit code
     private string Run(params string[] args)
     {
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = work, RedirectStandardOutput = true };
@@ -21,6 +22,7 @@ public class ProgramTests
         using var process = Process.Start(start);
         string output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
+        exitCode = process.ExitCode;
         return output;
     }
 
@@ -41,6 +43,7 @@ public class ProgramTests
         Run("file=" + file, "server=" + Server, "id=satin", "password=satinpass", "output=stored.bin", "dir=" + dir);
 
         Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(FtpRoot, dir, "stored.bin")));
+        Assert.Equal(0, exitCode);
     }
 
     [Fact]
@@ -53,6 +56,7 @@ public class ProgramTests
         Assert.Contains("Usage: ", console);
         Assert.Contains("Missing required parameters: - server=[string] (FTP server address is required) - password=[string]", Log());
         Assert.False(Directory.Exists(Path.Combine(FtpRoot, dir)));
+        Assert.Equal(1, exitCode);
     }
 
     [Fact]
@@ -80,5 +84,6 @@ public class ProgramTests
         Assert.Contains("Aborting upload.", log);
         Assert.DoesNotContain("Retrying", log);
         Assert.EndsWith("Diagnostics completed. Return code: 6", log);
+        Assert.Equal(1, exitCode);
     }
 }
