@@ -171,18 +171,18 @@ public class FTPUploader
         // Get the FTP response after upload
         using (var response = (FtpWebResponse)await request.GetResponseAsync())
         {
-            string statusCode = response.StatusDescription.Replace("\n", "").Replace("\r", "");
-            Logger.LogFile($"Upload Status: {statusCode}", "success");
+            string statusDescription = response.StatusDescription.Replace("\n", "").Replace("\r", "");
+            Logger.LogFile($"Upload Status: {statusDescription}", "success");
         }
     }
 
 
 
-    private void EnsureDirectoryExists(string ftpServer)
+    private void EnsureDirectoryExists(string directoryUri)
     {
         try
         {
-            string[] folders = ftpServer.Replace("ftp://", "").Split('/');
+            string[] folders = directoryUri.Replace("ftp://", "").Split('/');
             string currentPath = "ftp://" + folders[0];
 
             for (int i = 1; i < folders.Length; i++)
@@ -247,8 +247,8 @@ public class FTPUploader
 
             using (var response = (FtpWebResponse)request.GetResponse())
             {
-                var statusCode = response.StatusDescription.Replace("\n", "").Replace("\r", "");
-                Logger.LogFile($"Folder Created: {statusCode}", "success");
+                var statusDescription = response.StatusDescription.Replace("\n", "").Replace("\r", "");
+                Logger.LogFile($"Folder Created: {statusDescription}", "success");
             }
         }
         catch (Exception ex)
