@@ -45,8 +45,8 @@ public static class Logger
             string logMessage = string.Empty;
             if (isPassword)
             {
-                string _message = new string('*', message.Split('=')[1].Trim().Length);
-                logMessage = $"{timestamp} [{processId}] password = {_message}";
+                string maskedPassword = new string('*', message.Split('=')[1].Trim().Length);
+                logMessage = $"{timestamp} [{processId}] password = {maskedPassword}";
             }
             else
             {
@@ -77,8 +77,8 @@ public static class Logger
                 case "normal":
                     if (isPassword)
                     {
-                        string _message = new string('*', message.Split('=')[1].Trim().Length);
-                        message = $"password = {_message}";
+                        string maskedPassword = new string('*', message.Split('=')[1].Trim().Length);
+                        message = $"password = {maskedPassword}";
                     }
                     LogMessage(message, "normal");
                     break;
@@ -117,8 +117,8 @@ public static class Logger
                 Console.Write(message + "\n");
                 break;
             case "password":
-                string _message = new string('*', message.Length);
-                Console.Write(_message + "\n");
+                string maskedMessage = new string('*', message.Length);
+                Console.Write(maskedMessage + "\n");
                 break;
         }
         Console.ResetColor();
